@@ -1,0 +1,84 @@
+using Pridabex.LIMS.Models;
+using Pridabex.Https;
+using Pridabex.Util;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+
+namespace Pridabex.LIMS.Api
+{
+    public static class Extensions
+    {
+        public static void SetAuth(this Http http, string schema, string paramters)
+        {
+            http.Client.Authorization = schema + " " + paramters;
+        }
+
+        public static ApiResult<T> Get<T>(this Http http, string url)
+        {
+            http.Get(url);            
+
+            return GetResult<T>(http.Client);
+        }
+
+        public static ApiResult<T> Post<T>(this Http http, string url, Action<Dictionary<string, object>> dataAction)
+        {
+            Dictionary<string, object> data = new Dictionary<string, object>();
+            if (dataAction != null) dataAction(data);
+            var qc = data.ToJson();
+            http.Post(url, qc);
+
+            return GetResult<T>(http.Client);
+        }
+
+        public static ApiResult<T> Put<T>(this Http http, string url, Action<Dictionary<string, object>> dataAction)
+        {
+            Dictionary<string, object> data = new Dictionary<string, object>();
+            if (dataAction != null) dataAction(data);
+            var qc = data.ToJson();
+            http.Put(url, qc);
+
+            return GetResult<T>(http.Client);
+        }
+
+        public static ApiResult<T> Delete<T>(this Http http, string url)
+        {
+            http.Delete(url);
+
+            return GetResult<T>(http.Client);
+        }
+
+        private static ApiResult<T> GetResult<T>(HttpClient http)
+        {
+            var content = http.GetString();
+            if (http.IsSuccessStatus)
+            {
+                return new ApiResult<T>
+                {
+                    Status = http.Status,
+                    Value = content.FromJson<T>()
+                };
+            }
+            else
+            {
+                // get errors
+                string mstr = null;
+                JObject jo = (JObject)JsonConvert.DeserializeObject(content);
+                if (jo["ExceptionMessage"] != null)
+                {
+                    mstr = jo["ExceptionMessage"].Value<string>();
+                }
+
+                MessageBox.Show(mstr, "警告", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+
+                return new ApiResult<T>
+                {
+                    Status = http.Status,
+                    Error = mstr,
+                };
+            }
+        }
+    }
+}
