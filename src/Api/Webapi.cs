@@ -1,4 +1,5 @@
 using Pridabex.LIMS.Models;
+using Pridabex.Https;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
