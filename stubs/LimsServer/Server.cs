@@ -1,8 +1,9 @@
 // Stand-in for the lab's instrument server, which in a lab also commands the client PCs (unlock,
 // shut down). It answers the client's api on loopback, reads its categories, devices, users and
 // today's reservations from a JSON file (lims-data.json), and keeps clients, records, uploaded
-// files and the commands left for a client while it runs. A command is left with
-// GET /command?status=SetUnlock|CloseWindows[&clientid=ID] (no clientid: every client).
+// files and the commands left for a client while it runs. GET /clients lists the clients; a
+// command is left with GET /command?status=SetUnlock|CloseWindows[&clientid=ID] (no clientid:
+// every client).
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -85,6 +86,13 @@ namespace LimsServer
                 {
                     result = this.LeaveCommand(request.QueryString["clientid"], request.QueryString["status"]);
                 }
+                else if (path == "clients")
+                {
+                    lock (this.sync)
+                    {
+                        result = new JArray(this.clients.Select(c => c.DeepClone()));
+                    }
+                }
                 else
                 {
                     Server.CheckAuthorization(request.Headers["Authorization"]);
@@ -141,7 +149,7 @@ namespace LimsServer
 
         private object Route(string method, string path, string source, HttpListenerRequest request, byte[] body)
         {
-            JObject q = method == "POST" || method == "PUT" ? Server.ReadJson(body) : new JObject();
+            JObject q = (request.ContentType ?? "").StartsWith("application/json") && body.Length > 0 ? JObject.Parse(Encoding.UTF8.GetString(body)) : new JObject();
             switch (method + " " + path + " " + source)
             {
                 case "POST api/exec/exectable exec_get_categroies":
@@ -216,11 +224,6 @@ namespace LimsServer
             }
 
             throw new ApiException(404, "未知的接口：" + method + " " + path + " " + source);
-        }
-
-        private static JObject ReadJson(byte[] body)
-        {
-            return body.Length == 0 ? new JObject() : JObject.Parse(Encoding.UTF8.GetString(body));
         }
 
         private JObject FindRecord(string id)
