@@ -43,7 +43,8 @@ namespace Pridabex.LIMS
                 if ((e.KeyValue >= 96 && e.KeyValue <= 105) ||
                     (e.KeyValue >= 48 && e.KeyValue <= 57))
                 {
-                    this.cardId += ((char)e.KeyValue).ToString();
+                    // number-pad keys (96-105) give the same digits as the top row (48-57)
+                    this.cardId += ((char)(e.KeyValue >= 96 ? e.KeyValue - 48 : e.KeyValue)).ToString();
                 }
                 else
                 {

@@ -200,7 +200,9 @@ namespace Pridabex.LIMS
                     this.cfg.SetSetting("bind_resource", device);
                     this.cfg.SetSetting("bind_resources", resources);
                     this.cfg.SetSetting("server_url", this.txtApi.Text.Trim().TrimEnd(new char[] { '/' }));
-                    this.cfg.SetSetting("unlock_pwd", this.txtPwd.Text.Trim().Encode(true));
+                    // InitSetting puts the stored, already encoded password into the box; it is kept as it is.
+                    string pwd = this.txtPwd.Text.Trim();
+                    this.cfg.SetSetting("unlock_pwd", pwd == this.cfg.GetSetting("unlock_pwd", "") ? pwd : pwd.Encode(true));
                     this.cfg.SetSetting("data_path", this.txtPath.Text.Trim());
                     this.cfg.SetSetting("lock_all", this.chkLock.Checked ? "true" : "false");
                     this.cfg.SetSetting("show_browse", this.chkBrowse.Checked ? "true" : "false");
@@ -760,6 +762,7 @@ namespace Pridabex.LIMS
             this.cmbFL.SelectedValue = this.cfg.GetSetting("bind_category", "");
             this.cmbYQ.SelectedValue = this.cfg.GetSetting("bind_resource", "");
             this.chkLock.Checked = this.cfg.GetSetting("lock_all", true);
+            this.chkBrowse.Checked = this.cfg.GetSetting("show_browse", false);
             // Empty parts are skipped, so "" or "a,,b" does no harm.
             string[] strArray = this.cfg.GetSetting("bind_resources", "").Split(new char[] { ',' });
             for (int n = 0; n < strArray.Length; n++)
