@@ -119,15 +119,20 @@ namespace Pridabex.LIMS.Tests
             Lab.Pump(100);
         }
 
-        // 张三 swipes his card and names the experiment.
-        public FrmMain StartExperiment(string name)
+        public void NameExperiment(string name)
         {
-            FrmMain main = this.OpenLockScreen();
             this.On<FrmName>(form =>
             {
                 Lab.Field<TextBox>(form, "txtName").Text = name;
                 Lab.Call(form, "btnOk_Click");
             });
+        }
+
+        // 张三 swipes his card and names the experiment.
+        public FrmMain StartExperiment(string name)
+        {
+            FrmMain main = this.OpenLockScreen();
+            this.NameExperiment(name);
             Lab.Swipe(main, "1234567890");
             return main;
         }

@@ -165,11 +165,7 @@ namespace Pridabex.LIMS.Tests
                     Lab.Field<TextBox>(login, "txtPwd").Text = "123456";
                     Lab.Call(login, "btnOk_Click");
                 });
-                lab.On<FrmName>(form =>
-                {
-                    Lab.Field<TextBox>(form, "txtName").Text = "色谱分析";
-                    Lab.Call(form, "btnOk_Click");
-                });
+                lab.NameExperiment("色谱分析");
                 Lab.Call(main, "btnUpload_Click");
 
                 Assert.True(Global.Session.Working);
@@ -349,7 +345,7 @@ namespace Pridabex.LIMS.Tests
 
                 JArray rows = (JArray)Webapi.GetRecords("S2026001", Lab.Device1)["rows"];
                 Assert.Equal("", (string)rows.Single()["attach"]);
-                Assert.Equal(0, net.Nodes[0].Nodes[0].Nodes.Count);
+                Assert.Empty(net.Nodes[0].Nodes[0].Nodes);
             }
         }
     }

@@ -6,6 +6,7 @@ using Pridabex.Config;
 using Pridabex.Util;
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -61,6 +62,8 @@ namespace Pridabex.LIMS.Tests
                 string wordpad = Path.Combine(lab.Folder, "wordpad.exe");
                 File.WriteAllText(wordpad, "");
                 Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\WORDPAD.exe").SetValue("", wordpad);
+                Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\EXCEL.exe").SetValue("", "\"" + wordpad + "\"");
+                Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run").DeleteValue("PridabexLimsClient", false);
                 bool locked = false;
                 lab.On<FrmMain>(main => { locked = true; main.Close(); });
                 lab.Unreachable();
@@ -72,6 +75,8 @@ namespace Pridabex.LIMS.Tests
                 device.SelectedValue = Lab.Device2;
                 Lab.Call(loader, "btnYqAdd_Click");
                 device.SelectedValue = Lab.Device1;
+                Lab.Field<ListView>(loader, "lstView").Items[1].Selected = true;
+                Lab.Call(loader, "btnDel_Click");
                 Lab.Field<TextBoxX>(loader, "txtPwd").Text = " secret1 ";
                 Lab.Field<TextBoxX>(loader, "txtPath").Text = Path.Combine(lab.Folder, "data");
                 Lab.Call(loader, "btnOk_Click");
@@ -83,7 +88,7 @@ namespace Pridabex.LIMS.Tests
                 Assert.Equal(Lab.Device1 + "|" + Lab.Device2, saved.GetSetting("bind_resource", "") + "|" + saved.GetSetting("bind_resources", ""));
                 Assert.Equal("secret1".Encode(true), saved.GetSetting("unlock_pwd", ""));
                 Assert.True(saved.GetSetting("app_init", false));
-                Assert.Contains(saved.Applications, app => app.Name == "写字板" && app.Value == wordpad);
+                Assert.Equal("写字板=" + wordpad, saved.Applications.Single().Name + "=" + saved.Applications.Single().Value);
                 Assert.True(Directory.Exists(Path.Combine(lab.Folder, "data")));
                 Assert.NotNull(Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run").GetValue("PridabexLimsClient"));
             }
@@ -134,7 +139,7 @@ namespace Pridabex.LIMS.Tests
                 Assert.True(loader.Visible);
                 Assert.Equal(lab.Url, Lab.Field<TextBoxX>(loader, "txtApi").Text);
                 Assert.Equal(Lab.Device1, Lab.Field<ComboBoxEx>(loader, "cmbYQ").SelectedValue);
-                Assert.Equal(1, Lab.Field<ListBoxAdv>(loader, "lstYQ").Items.Count);
+                Assert.Single(Lab.Field<ListBoxAdv>(loader, "lstYQ").Items);
                 Assert.False(Lab.Field<CheckBox>(loader, "chkLock").Checked);
                 Assert.True(Lab.Field<CheckBox>(loader, "chkBrowse").Checked);
 
