@@ -967,9 +967,10 @@ namespace Pridabex.LIMS
         }
         private void mnuDelete_Click(object sender, EventArgs e)
         {
+            bool local = treeLocal.Focused;
             if (MsgHelper.ShowQuestion("确认要删除吗？") == DialogResult.Yes)
             {
-                if (treeLocal.Focused)
+                if (local)
                 {
                     string path = treeLocal.SelectedNode.Tag.ToString();
                     if (treeLocal.SelectedNode.ImageIndex == 4)

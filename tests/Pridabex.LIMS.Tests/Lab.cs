@@ -33,9 +33,6 @@ namespace Pridabex.LIMS.Tests
         public readonly string Folder;
         public readonly List<string> Messages = new List<string>();
         public DialogResult Answer = DialogResult.OK;
-        // Run once a message box is answered: under Xvfb no window manager hands the focus back
-        // to the control that had it, as Windows does.
-        public Action Answered;
         private readonly Server server;
         private readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
         private readonly Dictionary<Type, Action<Form>> handlers = new Dictionary<Type, Action<Form>>();
@@ -236,7 +233,6 @@ namespace Pridabex.LIMS.Tests
                 {
                     this.Messages.Add(Lab.Field<string>(form, "msgbox_text"));
                     form.DialogResult = this.Answer;
-                    this.Answered?.Invoke();
                 }
                 else if (this.handlers.TryGetValue(form.GetType(), out handler))
                 {

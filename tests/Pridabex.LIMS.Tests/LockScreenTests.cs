@@ -331,13 +331,14 @@ namespace Pridabex.LIMS.Tests
                 Lab.Call(main, "LoadRecords");
 
                 TreeView local = Lab.Field<TreeView>(main, "treeLocal");
+                // a right-click gives the tree the focus; the question takes it away
+                local.Focus();
                 local.SelectedNode = local.Nodes[0].Nodes.Find("20261101_旧实验", false)[0];
-                lab.Answered = () => local.Focus();
                 Lab.Call(main, "mnuDelete_Click");
                 Assert.False(Directory.Exists(Path.Combine(lab.Folder, "data", "zhangsan", "20261101_旧实验")));
 
                 TreeView net = Lab.Field<TreeView>(main, "treeNet");
-                lab.Answered = () => net.Focus();
+                net.Focus();
                 net.SelectedNode = net.Nodes[0].Nodes.Find(Global.Session.Record.Id, false)[0].Nodes[0];
                 Lab.Call(main, "mnuDelete_Click");
                 net.SelectedNode = net.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text.EndsWith("旧档案"));
