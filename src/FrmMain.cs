@@ -86,7 +86,12 @@ namespace Pridabex.LIMS
             lstApply.Columns.Add("xstype_name", "类别", 100, HorizontalAlignment.Center, 0);
             lstApply.Columns.Add("ktz_name", "课题组", 300);
 
-            var applys = Webapi.GetApplys(resourceIds);
+            var applys = new List<Apply>();
+            try
+            {
+                applys = Webapi.GetApplys(resourceIds);
+            }
+            catch { };
             int i = 1;
             foreach (var x in applys)
             {

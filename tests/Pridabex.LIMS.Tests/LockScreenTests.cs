@@ -103,19 +103,25 @@ namespace Pridabex.LIMS.Tests
         }
 
         [Fact]
-        public void HeartbeatWithoutTheServerShowsRedAndEnablesWifi()
+        public void LockScreenOpensWithoutTheServerShowsRedEnablesWifiAndGreenOnceItAnswers()
         {
             using (Lab lab = new Lab())
             {
                 lab.SetUp();
-                FrmMain main = lab.OpenLockScreen();
                 lab.Unreachable();
+                FrmMain main = lab.OpenLockScreen();
                 Lab.Call(main, "OnlineTimerCallback", (object)null);
                 Lab.Pump(200);
 
                 Assert.Equal("服务器连接失败!", Lab.Field<Label>(main, "lblTip").Text);
                 Assert.Equal(Color.Red, Lab.Field<Label>(main, "lblTip").ForeColor);
                 Assert.True(Lab.Field<ComboBoxEx>(main, "cmbWifi").Enabled && Lab.Field<Timer>(main, "timerWifi").Enabled);
+
+                Webapi.InitWebApi(lab.Url);
+                Lab.Call(main, "OnlineTimerCallback", (object)null);
+                Lab.Pump(200);
+                Assert.Equal("服务器连接正常!", Lab.Field<Label>(main, "lblTip").Text);
+                Assert.False(Lab.Field<ComboBoxEx>(main, "cmbWifi").Enabled);
             }
         }
 
