@@ -920,6 +920,11 @@ namespace Pridabex.LIMS
                 // Runs after the lock screen closes, whichever way it was closed.
                 WinLock.UnlockAll(true);
                 this.mainForm = null;
+                // 退出 while the lock screen was open: under Mono its modal loop took the quit.
+                if (this.isClosing)
+                {
+                    Application.Exit();
+                }
             }
         }
 

@@ -907,6 +907,7 @@ namespace Pridabex.LIMS
         }
         private void frmMain_FormClosed(object sender, FormClosedEventArgs e)
         {
+            onlineTimer.Dispose();
             WinLock.UnlockAll(lockAll);
         }
 

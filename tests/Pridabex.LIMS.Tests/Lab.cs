@@ -172,12 +172,13 @@ namespace Pridabex.LIMS.Tests
 
         public static T Field<T>(object target, string name)
         {
-            Type type = target.GetType();
-            while (type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) == null)
+            Type type = target as Type ?? target.GetType();
+            BindingFlags flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
+            while (type.GetField(name, flags) == null)
             {
                 type = type.BaseType;
             }
-            return (T)type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+            return (T)type.GetField(name, flags).GetValue(target is Type ? null : target);
         }
 
         public static object Call(object target, string name, params object[] args)

@@ -67,6 +67,32 @@ namespace Pridabex.LIMS.Tests
         }
 
         [Fact]
+        public void AClosedLockScreenNoLongerTakesTheServersCommands()
+        {
+            using (Lab lab = new Lab())
+            {
+                lab.SetUp();
+                FrmMain closed = new FrmMain();
+                closed.Show();
+                closed.Close();
+                FrmMain main = lab.OpenLockScreen();
+                lab.Command("SetUnlock");
+                try
+                {
+                    // the closed one's heartbeat comes due first
+                    Lab.Field<System.Threading.Timer>(closed, "onlineTimer").Change(0, System.Threading.Timeout.Infinite);
+                    Lab.Pump(500);
+                }
+                catch (ObjectDisposedException)
+                {
+                }
+                Lab.Call(main, "OnlineTimerCallback", (object)null);
+                Lab.Pump(200);
+                Assert.StartsWith("管理员模式", Lab.Field<Label>(main, "lblInfo").Text);
+            }
+        }
+
+        [Fact]
         public void HeartbeatOfAnUnknownClientRegistersAgainAndSavesTheNewId()
         {
             using (Lab lab = new Lab())

@@ -5,6 +5,7 @@ using Newtonsoft.Json.Linq;
 using Pridabex.Config;
 using Pridabex.Util;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -15,7 +16,7 @@ namespace Pridabex.LIMS.Tests
     public class StartTests
     {
         [Fact]
-        public void StartOpensSettingsOnFirstRunAndLockScreenWithUpdateNoticeLater()
+        public void StartOpensSettingsOnFirstRunAndLockScreenWithUpdateNoticeLaterUntilExit()
         {
             string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Pridabex.LIMS.json");
             string shipped = File.ReadAllText(file);
@@ -38,12 +39,17 @@ namespace Pridabex.LIMS.Tests
                     lab.On<FrmMain>(main =>
                     {
                         title = Lab.Field<LabelX>(main, "lblTitle").Text;
-                        main.Close();
-                        Timer later = new Timer { Interval = 300 };
-                        later.Tick += (s, e) => { later.Dispose(); Application.Exit(); };
-                        later.Start();
+                        // 退出 in the tray menu of the newest settings form (Mono keeps each ToolStrip made)
+                        var strips = Lab.Field<List<WeakReference>>(typeof(ToolStripManager), "toolstrips");
+                        strips.Select(s => s.Target as ToolStrip).Last(s => s != null && s.Name == "contextMenuStrip").Items["tmiEXIT"].PerformClick();
                     });
+                    bool running = false;
+                    Timer later = new Timer { Interval = 5000 };
+                    later.Tick += (s, e) => { running = true; later.Dispose(); Application.Exit(); };
+                    later.Start();
                     Lab.Call(typeof(FrmLoader).Assembly.GetType("Pridabex.LIMS.Program"), "Main");
+                    later.Dispose();
+                    Assert.False(running);
                     Assert.Equal("实验室仪器运行管理平台", title);
                     Assert.Contains(lab.Messages, m => m.Contains("v2.1.0") && m.Contains("download/v2.1.0.zip"));
                 }
