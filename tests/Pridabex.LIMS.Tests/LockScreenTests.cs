@@ -229,20 +229,39 @@ namespace Pridabex.LIMS.Tests
         }
 
         [Fact]
-        public void CountdownShowsTheTimeLeftAndLogsOutTenMinutesAfterTheEnd()
+        public void CountdownWarningsCloseByThemselvesAndTheUserIsLoggedOutTenMinutesAfterTheEnd()
         {
             using (Lab lab = new Lab())
             {
                 lab.SetUp();
                 FrmMain main = lab.StartExperiment("计时");
                 string record = Global.Session.Record.Id;
-                Global.Session.User.EdTime = DateTime.Now.AddMinutes(10);
-                Lab.Call(main, "timer_Tick");
-                Assert.Contains("剩余时间：00 : 09 : 5", Lab.Field<Label>(main, "lblTip").Text);
+                Label tip = Lab.Field<Label>(main, "lblTip");
+                // nobody answers the boxes; one still open after 20 s is closed here and fails the test
+                lab.Answer = DialogResult.None;
+                bool stuck = false;
+                Timer late = new Timer { Interval = 20000 };
+                late.Tick += (s, e) =>
+                {
+                    stuck = true;
+                    Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.Close());
+                };
+                late.Start();
+                // five minutes left when the clock ticks next
+                Assert.True(Lab.Until(() =>
+                {
+                    if (!lab.Messages.Contains("请在5分钟内完成实验！"))
+                    {
+                        Global.Session.User.EdTime = DateTime.Now.AddSeconds(300.5);
+                    }
+                    return lab.Messages.Contains("请在5分钟内完成实验！");
+                }));
+                Assert.True(Lab.Until(() => tip.Text.Contains("剩余时间：00 : 04 : 5")));
 
-                Global.Session.User.EdTime = DateTime.Now.AddMinutes(-10).AddSeconds(-1);
-                Lab.Call(main, "timer_Tick");
-                Assert.False(Global.Session.Logined);
+                Global.Session.User.EdTime = DateTime.Now.AddMinutes(-10);
+                Assert.True(Lab.Until(() => !Global.Session.Logined));
+                late.Dispose();
+                Assert.False(stuck);
                 Assert.Contains("实验结束10分钟未退出，已自动退出!", lab.Messages);
                 Assert.Equal(0, Webapi.EndRecord(record));
             }
