@@ -250,7 +250,8 @@ namespace Pridabex.LIMS.Tests
         public void Dispose()
         {
             this.timer.Dispose();
-            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+            // closed lock screens too: their clocks would tick on, hidden, into the next test
+            foreach (Form form in Application.OpenForms.Cast<Form>().Concat(this.quiet).ToList())
             {
                 form.Dispose();
             }
