@@ -908,6 +908,7 @@ namespace Pridabex.LIMS
         private void frmMain_FormClosed(object sender, FormClosedEventArgs e)
         {
             onlineTimer.Dispose();
+            timer.Dispose();
             WinLock.UnlockAll(lockAll);
         }
 

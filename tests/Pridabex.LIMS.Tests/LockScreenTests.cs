@@ -5,6 +5,7 @@ using Newtonsoft.Json.Linq;
 using Pridabex.Config;
 using Pridabex.LIMS.Api;
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.IO.Compression;
@@ -89,6 +90,41 @@ namespace Pridabex.LIMS.Tests
                 Lab.Call(main, "OnlineTimerCallback", (object)null);
                 Lab.Pump(200);
                 Assert.StartsWith("管理员模式", Lab.Field<Label>(main, "lblInfo").Text);
+            }
+        }
+
+        [Fact]
+        public void AClosedLockScreenNoLongerWarnsTheNextUser()
+        {
+            using (Lab lab = new Lab())
+            using (FrmMain closed = new FrmMain())
+            using (Timer keep = new Timer { Interval = 100 })
+            {
+                lab.SetUp();
+                // closed from its modal loop, as 退出 and 解锁 close it
+                closed.Shown += (s, e) => closed.BeginInvoke(new Action(closed.Close));
+                closed.ShowDialog();
+                lab.StartExperiment("计时");
+                // five minutes left until 1.5 s after the first box, so that every clock still ticking shows it;
+                // the boxes are closed here after 2.5 s
+                lab.Answer = DialogResult.None;
+                Stopwatch shown = new Stopwatch();
+                keep.Tick += (s, e) =>
+                {
+                    Global.Session.User.EdTime = DateTime.Now.AddSeconds(shown.ElapsedMilliseconds < 1500 ? 300.5 : 290);
+                    if (lab.Messages.Contains("请在5分钟内完成实验！"))
+                    {
+                        shown.Start();
+                    }
+                    if (shown.ElapsedMilliseconds > 2500)
+                    {
+                        keep.Stop();
+                        Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.DialogResult = DialogResult.OK);
+                    }
+                };
+                keep.Start();
+                Assert.True(Lab.Until(() => !keep.Enabled && !Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "MessageBoxForm")));
+                Assert.Single(lab.Messages, "请在5分钟内完成实验！");
             }
         }
 
