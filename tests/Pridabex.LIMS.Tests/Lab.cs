@@ -250,8 +250,7 @@ namespace Pridabex.LIMS.Tests
         public void Dispose()
         {
             this.timer.Dispose();
-            // closed lock screens too: their clocks would tick on, hidden, into the next test
-            foreach (Form form in Application.OpenForms.Cast<Form>().Concat(this.quiet).ToList())
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
             {
                 form.Dispose();
             }
