@@ -196,6 +196,12 @@ namespace Pridabex.LIMS.Tests
             }
         }
 
+        // Mono's message boxes that are open now.
+        public static List<Form> MessageBoxes()
+        {
+            return Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList();
+        }
+
         public static void Pump(int milliseconds)
         {
             Stopwatch watch = Stopwatch.StartNew();

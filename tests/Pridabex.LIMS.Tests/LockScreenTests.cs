@@ -119,11 +119,11 @@ namespace Pridabex.LIMS.Tests
                     if (shown.ElapsedMilliseconds > 2500)
                     {
                         keep.Stop();
-                        Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.DialogResult = DialogResult.OK);
+                        Lab.MessageBoxes().ForEach(f => f.DialogResult = DialogResult.OK);
                     }
                 };
                 keep.Start();
-                Assert.True(Lab.Until(() => !keep.Enabled && !Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "MessageBoxForm")));
+                Assert.True(Lab.Until(() => !keep.Enabled && !Lab.MessageBoxes().Any()));
                 Assert.Single(lab.Messages, "请在5分钟内完成实验！");
             }
         }
@@ -280,7 +280,7 @@ namespace Pridabex.LIMS.Tests
                 late.Tick += (s, e) =>
                 {
                     stuck = true;
-                    Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.Close());
+                    Lab.MessageBoxes().ForEach(f => f.Close());
                 };
                 late.Start();
                 // five minutes left when the clock ticks next
