@@ -1008,8 +1008,10 @@ namespace Pridabex.LIMS
                         //先删除文件
                         Webapi.DeleteFile(sid);
 
-                        //再删除附件数据
-                        Webapi.PutRecord(treeNet.SelectedNode.Parent.Name, "");
+                        //再删除附件数据，其余附件保留
+                        TreeNode record = treeNet.SelectedNode.Parent;
+                        treeNet.SelectedNode.Remove();
+                        Webapi.PutRecord(record.Name, record.Nodes.Join<TreeNode>(n => n.Name, ","));
                     }
                     LoadRecords();
                 }

@@ -65,8 +65,14 @@ namespace Pridabex.LIMS.Api
             {
                 // get errors
                 string mstr = null;
-                JObject jo = (JObject)JsonConvert.DeserializeObject(content);
-                if (jo["ExceptionMessage"] != null)
+                JObject jo = null;
+                try
+                {
+                    // an empty, plain-text or HTML body gives no message
+                    jo = JsonConvert.DeserializeObject(content) as JObject;
+                }
+                catch (JsonException) { }
+                if (jo != null && jo["ExceptionMessage"] != null)
                 {
                     mstr = jo["ExceptionMessage"].Value<string>();
                 }

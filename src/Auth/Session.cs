@@ -26,7 +26,19 @@ namespace Pridabex.LIMS.Auth
             {
                 this.LoginTime = DateTime.Now;
                 var config = Global.Config;
-                this.Record = Webapi.PostRecord(user.Id, user.RefCode, config.GetSetting<string>("client_id", ""), config.GetSetting<string>("bind_resource", ""), user.Apply_Id, name);
+                try
+                {
+                    this.Record = Webapi.PostRecord(user.Id, user.RefCode, config.GetSetting<string>("client_id", ""), config.GetSetting<string>("bind_resource", ""), user.Apply_Id, name);
+                }
+                finally
+                {
+                    // the user counts as logged in only once the server has saved the record
+                    if (this.Record == null)
+                    {
+                        this.LoginTime = null;
+                        this.User = null;
+                    }
+                }
             }
         }
 

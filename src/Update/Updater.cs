@@ -28,8 +28,8 @@ namespace Pridabex.LIMS.Update
                     this.Config.SetSetting("app_title", appVerion.Title);
                     this.Config.SetSetting("app_pubdate", appVerion.Publish.ToDateStr("yyyyMMdd"));
 
-                    // check version
-                    if (string.Compare(this.NewVersion, this.Version) > 0)
+                    // check version, each part as a number: v2.10.0 is newer than v2.9.0
+                    if (new Version(this.NewVersion.TrimStart('v', 'V')) > new Version(this.Version.TrimStart('v', 'V')))
                     {
                         this.Config.SetSetting("update_url", appVerion.UpdateUrl.Replace(",", "/"));
                         this.Config.SetSetting("update_version", this.NewVersion);

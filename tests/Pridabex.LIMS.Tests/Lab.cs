@@ -161,7 +161,7 @@ namespace Pridabex.LIMS.Tests
             Lab.Until(() => Lab.Field<int>(main, "onlineRunning") == 0);
         }
 
-        private static int FreePort()
+        public static int FreePort()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();

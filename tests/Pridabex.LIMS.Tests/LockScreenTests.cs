@@ -10,6 +10,8 @@ using System.Drawing;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Windows.Forms;
 using Xunit;
 
@@ -193,7 +195,19 @@ namespace Pridabex.LIMS.Tests
             using (Lab lab = new Lab())
             {
                 lab.SetUp();
-                FrmMain main = lab.StartExperiment("光谱测定");
+                FrmMain main = lab.OpenLockScreen();
+                // the server does not save the record: nobody is logged in
+                lab.On<FrmName>(form =>
+                {
+                    Webapi.InitWebApi(lab.Url + "/gone");
+                    Lab.Field<TextBox>(form, "txtName").Text = "光谱测定";
+                    Lab.Call(form, "btnOk_Click");
+                    Webapi.InitWebApi(lab.Url);
+                });
+                Lab.Swipe(main, "1234567890");
+                Assert.False(Global.Session.Logined);
+                lab.NameExperiment("光谱测定");
+                Lab.Swipe(main, "1234567890");
 
                 Assert.True(Global.Session.Working);
                 Assert.Equal("光谱测定", Global.Session.Record.Name);
@@ -261,6 +275,21 @@ namespace Pridabex.LIMS.Tests
                 ApiResult<Models.User> result = Webapi.Login("zhangsan", "654321");
                 Assert.Equal("400 用户名或密码错误！", result.Status + " " + result.Error);
                 Assert.False(result.Success);
+
+                // a gateway in front of the server answers with an error page of its own
+                HttpListener gateway = new HttpListener();
+                string url = "http://127.0.0.1:" + Lab.FreePort();
+                gateway.Prefixes.Add(url + "/");
+                gateway.Start();
+                gateway.BeginGetContext(r =>
+                {
+                    HttpListenerResponse answer = gateway.EndGetContext(r).Response;
+                    answer.StatusCode = 502;
+                    answer.Close(Encoding.UTF8.GetBytes("<html>Bad Gateway</html>"), false);
+                }, null);
+                Webapi.InitWebApi(url);
+                Assert.Equal(502, Webapi.Login("zhangsan", "123456").Status);
+                gateway.Close();
             }
         }
 
@@ -415,6 +444,7 @@ namespace Pridabex.LIMS.Tests
                 File.WriteAllText("a.csv", "1,2");
                 Lab.Call(main, "btnUpload_Click");
                 Webapi.PostRecord("101", "S2026001", "", Lab.Device1, "9001", "旧档案");
+                Webapi.PutRecord(Global.Session.Record.Id, Global.Session.Record.Attach + ",records/b.zip");
                 Lab.Call(main, "LoadRecords");
 
                 TreeView local = Lab.Field<TreeView>(main, "treeLocal");
@@ -432,8 +462,8 @@ namespace Pridabex.LIMS.Tests
                 Lab.Call(main, "mnuDelete_Click");
 
                 JArray rows = (JArray)Webapi.GetRecords("S2026001", Lab.Device1)["rows"];
-                Assert.Equal("", (string)rows.Single()["attach"]);
-                Assert.Empty(net.Nodes[0].Nodes[0].Nodes);
+                Assert.Equal("records/b.zip", (string)rows.Single()["attach"]);
+                Assert.Equal("records/b.zip", net.Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().Single().Name);
             }
         }
     }

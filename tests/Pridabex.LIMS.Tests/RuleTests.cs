@@ -31,20 +31,20 @@ namespace Pridabex.LIMS.Tests
         [Fact]
         public void UpdaterReportsOnlyANewerVersionAndKeepsItsAddress()
         {
-            using (Lab lab = new Lab(data => data["Version"]["Version"] = "v2.1.0"))
+            using (Lab lab = new Lab(data => data["Version"]["Version"] = "v2.10.0"))
             {
                 Updater updater = new Updater(Global.Config);
-                Global.Config.SetSetting("app_version", "v2.2.0");
+                Global.Config.SetSetting("app_version", "v2.11.0");
                 Assert.False(updater.CheckUpdate());
-                Global.Config.SetSetting("app_version", "v2.1.0");
+                Global.Config.SetSetting("app_version", "v2.10.0");
                 Assert.False(updater.CheckUpdate());
                 Assert.Equal("实验室仪器运行管理平台", Global.Config.GetSetting("app_title", ""));
                 Assert.Equal("20261201", Global.Config.GetSetting("app_pubdate", ""));
 
-                Global.Config.SetSetting("app_version", "v2.0.0");
+                Global.Config.SetSetting("app_version", "v2.9.0");
                 Assert.True(updater.CheckUpdate());
                 AppConfig saved = new AppConfig(Path.Combine(lab.Folder, "Pridabex.LIMS.json"));
-                Assert.Equal("download/lims-client-v2.0.0.zip v2.1.0", saved.GetSetting("update_url", "") + " " + saved.GetSetting("update_version", ""));
+                Assert.Equal("download/lims-client-v2.0.0.zip v2.10.0", saved.GetSetting("update_url", "") + " " + saved.GetSetting("update_version", ""));
             }
         }
 
