@@ -9,7 +9,7 @@ namespace Pridabex.LIMS
         {
             DirectoryInfo dix = new DirectoryInfo(x);
             DirectoryInfo diy = new DirectoryInfo(y);
-            return dix.CreationTime > diy.CreationTime ? -1 : 1;
+            return diy.CreationTime.CompareTo(dix.CreationTime);
         }
     }
 

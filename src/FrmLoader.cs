@@ -101,7 +101,7 @@ namespace Pridabex.LIMS
                 dialog.CheckFileExists = true;
                 // Shortcuts are kept as the .lnk path and are not resolved to their target.
                 dialog.DereferenceLinks = false;
-                dialog.Filter = "应用程序（*.exe,*.lnk）|*.exe|全部文件（*.*）|*.*";
+                dialog.Filter = "应用程序（*.exe,*.lnk）|*.exe;*.lnk|全部文件（*.*）|*.*";
                 if (dialog.ShowDialog() == DialogResult.OK)
                 {
                     this.lstView.Items.Add(this.AddItem(dialog.FileName));
@@ -251,7 +251,7 @@ namespace Pridabex.LIMS
 
         private void cmbFL_SelectedIndexChanged(object sender, EventArgs e)
         {
-            // If loading devices fails, the previous device list stays as it was.
+            // If loading devices fails, the device list is emptied, so that no device of another category is kept.
             object selectedValue = this.cmbFL.SelectedValue;
             if (selectedValue != null && selectedValue.ToString().HasValue())
             {
@@ -261,6 +261,7 @@ namespace Pridabex.LIMS
                 }
                 catch
                 {
+                    this.cmbYQ.DataSource = null;
                 }
             }
         }
@@ -796,6 +797,8 @@ namespace Pridabex.LIMS
                 this.lstView.LargeImageList = this.largeList;
                 this.iconManager = new IconManager(this.smallList, this.largeList);
             }
+            // A retry after a failed InitSetting fills the list anew.
+            this.lstView.Items.Clear();
             // The default apps are offered only when no applications have been saved yet. Each one
             // is added only if it is found on this PC.
             if (this.cfg.Applications.Count > 0)
@@ -919,6 +922,7 @@ namespace Pridabex.LIMS
                 this.mainForm.ShowDialog();
                 // Runs after the lock screen closes, whichever way it was closed.
                 WinLock.UnlockAll(true);
+                this.mainForm.Dispose();
                 this.mainForm = null;
                 // 退出 while the lock screen was open: under Mono its modal loop took the quit.
                 if (this.isClosing)

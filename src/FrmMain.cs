@@ -236,7 +236,7 @@ namespace Pridabex.LIMS
                     }
 
                     //本地超时10分钟退出并锁屏
-                    if (ts.Minutes >= 10)
+                    if (ts.TotalMinutes >= 10)
                     {
                         Global.Session.Logout();
                         InitForm();
@@ -522,6 +522,7 @@ namespace Pridabex.LIMS
                             {
                                 InitForm();
                             }
+                            frmName.Dispose();
                         }
                     }
                 }
@@ -643,6 +644,7 @@ namespace Pridabex.LIMS
             {
                 cmbWifi.Invoke(new MethodInvoker(() =>
                 {
+                    cmbWifi.Items.Clear();
                     var item = new ComboBoxItem("未发现WiFi无线网络");
                     item.Enabled = false;
                     cmbWifi.Items.Add(item);
@@ -882,6 +884,7 @@ namespace Pridabex.LIMS
                             {
                                 InitForm();
                             }
+                            frmName.Dispose();
                         }
                     }
                     else
@@ -889,6 +892,7 @@ namespace Pridabex.LIMS
                         //失败或取消登入
                         InitForm();
                     }
+                    frmLogin.Dispose();
                 }
             }
             catch (Exception ex)

@@ -17,7 +17,7 @@ namespace Pridabex.LIMS
                 for (int i = 0; i < length; i++)
                 {
                     random.GetBytes(buffer);
-                    code += CHR[(int)(BitConverter.ToUInt32(buffer, 0) % (uint)(CHR.Length - 1))];
+                    code += CHR[(int)(BitConverter.ToUInt32(buffer, 0) % (uint)CHR.Length)];
                 }
             }
 
