@@ -25,6 +25,8 @@ namespace Pridabex.LIMS
                 _timeoutTimer = new System.Threading.Timer(OnTimerElapsed,
                     null, timeout, System.Threading.Timeout.Infinite);
                 MessageBox.Show(text, caption, MessageBoxButtons.OK, icon);
+                // closed before the timeout: the timer must not close another window with this caption
+                _timeoutTimer.Dispose();
             }
 
             public static void Show(string text, string caption, MessageBoxIcon icon, int timeout)
