@@ -20,7 +20,6 @@ namespace Pridabex.LIMS
 {
     public class FrmLoader : Office2007Form
     {
-        // Fields
         private IContainer components;
         private ImageList smallList = new ImageList();
         private ImageList largeList = new ImageList();
@@ -65,7 +64,6 @@ namespace Pridabex.LIMS
         private CheckBox chkLock;
         private CheckBox chkBrowse;
 
-        // Methods
         public FrmLoader()
         {
             this.InitializeComponent();
@@ -126,7 +124,7 @@ namespace Pridabex.LIMS
         {
             try
             {
-                string serverUrl = this.txtApi.Text.Trim().TrimEnd(new char[] { '/' });
+                string serverUrl = this.txtApi.Text.Trim().TrimEnd('/');
                 if (!serverUrl.HasValue())
                 {
                     MsgHelper.ShowError("请填写服务器地址！");
@@ -199,7 +197,7 @@ namespace Pridabex.LIMS
                     this.cfg.SetSetting("bind_category", category);
                     this.cfg.SetSetting("bind_resource", device);
                     this.cfg.SetSetting("bind_resources", resources);
-                    this.cfg.SetSetting("server_url", this.txtApi.Text.Trim().TrimEnd(new char[] { '/' }));
+                    this.cfg.SetSetting("server_url", this.txtApi.Text.Trim().TrimEnd('/'));
                     // InitSetting puts the stored, already encoded password into the box; it is kept as it is.
                     string pwd = this.txtPwd.Text.Trim();
                     this.cfg.SetSetting("unlock_pwd", pwd == this.cfg.GetSetting("unlock_pwd", "") ? pwd : pwd.Encode(true));
@@ -389,8 +387,7 @@ namespace Pridabex.LIMS
             this.notifyIcon.Visible = true;
             this.notifyIcon.MouseDoubleClick += new MouseEventHandler(this.notifyIcon_MouseDoubleClick);
             this.contextMenuStrip.ImageScalingSize = new Size(24, 24);
-            ToolStripItem[] controls = new ToolStripItem[] { this.tmiLOCK, this.toolStripMenuItem1, this.tmiSET, this.toolStripMenuItem2, this.tmiEXIT };
-            this.contextMenuStrip.Items.AddRange(controls);
+            this.contextMenuStrip.Items.AddRange(new ToolStripItem[] { this.tmiLOCK, this.toolStripMenuItem1, this.tmiSET, this.toolStripMenuItem2, this.tmiEXIT });
             this.contextMenuStrip.Name = "contextMenuStrip";
             this.contextMenuStrip.Size = new Size(0xa1, 0x70);
             this.tmiLOCK.Image = Resources._lock;
@@ -765,17 +762,14 @@ namespace Pridabex.LIMS
             this.chkLock.Checked = this.cfg.GetSetting("lock_all", true);
             this.chkBrowse.Checked = this.cfg.GetSetting("show_browse", false);
             // Empty parts are skipped, so "" or "a,,b" does no harm.
-            string[] strArray = this.cfg.GetSetting("bind_resources", "").Split(new char[] { ',' });
-            for (int n = 0; n < strArray.Length; n++)
+            string[] ids = this.cfg.GetSetting("bind_resources", "").Split(',');
+            foreach (string id in ids)
             {
-                string str = strArray[n];
-                if (str.HasValue())
+                if (id.HasValue())
                 {
                     // Saved ids not found in the current category's device list are skipped
                     // without notice.
-                    ListItem item = (this.cmbYQ.DataSource as ListItem[]).FirstOrDefault(delegate (ListItem i){
-                        return i.Value == str;
-                    });
+                    ListItem item = (this.cmbYQ.DataSource as ListItem[]).FirstOrDefault(i => i.Value == id);
                     if (item != null)
                     {
                         this.lstYQ.Items.Add(item);
@@ -812,50 +806,50 @@ namespace Pridabex.LIMS
             else
             {
                 string path;
-                ListViewItem item2;
+                ListViewItem item;
                 string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.System);
                 path = Path.Combine(folderPath, "notepad.exe");
                 if (File.Exists(path))
                 {
-                    item2 = new ListViewItem("记事本", this.iconManager.AddFileIcon(path)) { Tag = path };
-                    this.lstView.Items.Add(item2);
+                    item = new ListViewItem("记事本", this.iconManager.AddFileIcon(path)) { Tag = path };
+                    this.lstView.Items.Add(item);
                 }
                 path = Path.Combine(folderPath, "mspaint.exe");
                 if (File.Exists(path))
                 {
-                    item2 = new ListViewItem("画图", this.iconManager.AddFileIcon(path)) { Tag = path };
-                    this.lstView.Items.Add(item2);
+                    item = new ListViewItem("画图", this.iconManager.AddFileIcon(path)) { Tag = path };
+                    this.lstView.Items.Add(item);
                 }
                 path = Path.Combine(folderPath, "calc.exe");
                 if (File.Exists(path))
                 {
-                    item2 = new ListViewItem("计算器", this.iconManager.AddFileIcon(path)) { Tag = path };
-                    this.lstView.Items.Add(item2);
+                    item = new ListViewItem("计算器", this.iconManager.AddFileIcon(path)) { Tag = path };
+                    this.lstView.Items.Add(item);
                 }
                 if (AppSearcher.TryGetSoftwarePath(Softwares.WORDPAD, out path))
                 {
-                    item2 = new ListViewItem("写字板", this.iconManager.AddFileIcon(path)) { Tag = path };
-                    this.lstView.Items.Add(item2);
+                    item = new ListViewItem("写字板", this.iconManager.AddFileIcon(path)) { Tag = path };
+                    this.lstView.Items.Add(item);
                 }
                 if (AppSearcher.TryGetSoftwarePath(Softwares.WINWORD, out path))
                 {
-                    item2 = new ListViewItem("Word", this.iconManager.AddFileIcon(path)) { Tag = path };
-                    this.lstView.Items.Add(item2);
+                    item = new ListViewItem("Word", this.iconManager.AddFileIcon(path)) { Tag = path };
+                    this.lstView.Items.Add(item);
                 }
                 if (AppSearcher.TryGetSoftwarePath(Softwares.EXCEL, out path))
                 {
-                    item2 = new ListViewItem("Excel", this.iconManager.AddFileIcon(path)) { Tag = path };
-                    this.lstView.Items.Add(item2);
+                    item = new ListViewItem("Excel", this.iconManager.AddFileIcon(path)) { Tag = path };
+                    this.lstView.Items.Add(item);
                 }
                 if (AppSearcher.TryGetSoftwarePath(Softwares.POWERPNT, out path))
                 {
-                    item2 = new ListViewItem("PowerPoint", this.iconManager.AddFileIcon(path)) { Tag = path };
-                    this.lstView.Items.Add(item2);
+                    item = new ListViewItem("PowerPoint", this.iconManager.AddFileIcon(path)) { Tag = path };
+                    this.lstView.Items.Add(item);
                 }
                 if (AppSearcher.TryGetSoftwarePath(Softwares.IEXPLORE, out path))
                 {
-                    item2 = new ListViewItem("IE", this.iconManager.AddFileIcon(path)) { Tag = path };
-                    this.lstView.Items.Add(item2);
+                    item = new ListViewItem("IE", this.iconManager.AddFileIcon(path)) { Tag = path };
+                    this.lstView.Items.Add(item);
                 }
             }
         }
@@ -954,7 +948,6 @@ namespace Pridabex.LIMS
             key.Close();
         }
 
-        // Properties
         public bool Inited
         {
             // True once setup has been saved before or the form has been filled at least once.

@@ -33,8 +33,8 @@ namespace Pridabex.LIMS
         private CardReader reader;
 
         private string rootFolder;
-        private string workFloder;
-        private string curFloder;
+        private string workFolder;
+        private string curFolder;
 
         private string clientId;
         private string resourceId;
@@ -578,7 +578,7 @@ namespace Pridabex.LIMS
                     btnUpload.Text = "上传";
                     btnSwitch.Text = "切换";
 
-                    lblInfo.Text = "实验名称：" + Global.Session.Record.Name + "\n工作目录：" + curFloder;
+                    lblInfo.Text = "实验名称：" + Global.Session.Record.Name + "\n工作目录：" + curFolder;
                 }
             }
             else
@@ -672,24 +672,24 @@ namespace Pridabex.LIMS
         {
             TreeNode rootNode = treeLocal.Nodes[0];
 
-            workFloder = Path.Combine(rootFolder, Global.Session.User.LoginName);
-            if (!Directory.Exists(workFloder))
+            workFolder = Path.Combine(rootFolder, Global.Session.User.LoginName);
+            if (!Directory.Exists(workFolder))
             {
-                Directory.CreateDirectory(workFloder);
+                Directory.CreateDirectory(workFolder);
             }
-            rootNode.Tag = workFloder;
+            rootNode.Tag = workFolder;
 
             //创建当前节点
             string name = DateTime.Now.ToString("yyyyMMdd_") + Global.Session.Record.Name;
-            curFloder = Path.Combine(workFloder, name);
-            if (!Directory.Exists(curFloder))
+            curFolder = Path.Combine(workFolder, name);
+            if (!Directory.Exists(curFolder))
             {
-                Directory.CreateDirectory(curFloder);
+                Directory.CreateDirectory(curFolder);
             }
-            Directory.SetCurrentDirectory(curFloder);
+            Directory.SetCurrentDirectory(curFolder);
 
             //加载子目录
-            LoadFolder(rootNode, workFloder);
+            LoadFolder(rootNode, workFolder);
 
             //定位当前节点
             TreeNode node = rootNode.Nodes.Find(name, false)[0];
@@ -705,9 +705,9 @@ namespace Pridabex.LIMS
             TreeNode root = treeNet.Nodes[0];
             root.Nodes.Clear();
 
-            JObject rst = Webapi.GetRecords(Global.Session.User.RefCode, resourceId);
+            JObject records = Webapi.GetRecords(Global.Session.User.RefCode, resourceId);
 
-            foreach (JObject rec in rst.Value<JArray>("rows"))
+            foreach (JObject rec in records.Value<JArray>("rows"))
             {
                 TreeNode item = new TreeNode
                 {
@@ -756,34 +756,34 @@ namespace Pridabex.LIMS
             {
                 Array.Sort(dirs, new Comparer());
             }
-            foreach (string e in dirs)
+            foreach (string path in dirs)
             {
-                var dir1 = new DirectoryInfo(e);
+                var info = new DirectoryInfo(path);
 
                 TreeNode node = new TreeNode();
-                node.Name = dir1.Name;
-                node.Text = dir1.Name;
+                node.Name = info.Name;
+                node.Text = info.Name;
                 node.ImageIndex = 1;
                 node.SelectedImageIndex = 1;
-                node.Tag = e;
+                node.Tag = path;
 
                 par.Nodes.Add(node);
 
                 //展开子目录
-                LoadFolder(node, e);
+                LoadFolder(node, path);
             }
 
             //添加文件
-            string[] fs = Directory.GetFiles(dir);
-            foreach (string e in fs)
+            string[] files = Directory.GetFiles(dir);
+            foreach (string path in files)
             {
-                FileInfo file = new FileInfo(e);
+                FileInfo file = new FileInfo(path);
 
                 TreeNode node = new TreeNode();
                 node.Name = file.Name;
                 node.Text = file.Name;
                 node.ImageIndex = 4;
-                node.Tag = e;
+                node.Tag = path;
                 node.SelectedImageIndex = 4;
                 par.Nodes.Add(node);
             }
@@ -801,7 +801,7 @@ namespace Pridabex.LIMS
                 }
                 else
                 {
-                    if (MsgHelper.ShowComfirm("确认实验完毕，相关资料已上传？") == DialogResult.OK)
+                    if (MsgHelper.ShowConfirm("确认实验完毕，相关资料已上传？") == DialogResult.OK)
                     {
                         Global.Session.Logout();
                         InitForm();
@@ -836,7 +836,7 @@ namespace Pridabex.LIMS
             }
             else
             {
-                if (MsgHelper.ShowComfirm("确认所有数据已保存，立即关机？") == DialogResult.OK)
+                if (MsgHelper.ShowConfirm("确认所有数据已保存，立即关机？") == DialogResult.OK)
                 {
                     CloseWindows();
                 }
@@ -848,13 +848,13 @@ namespace Pridabex.LIMS
             {
                 if (Global.Session.Working)
                 {
-                    if (Directory.GetFileSystemEntries(curFloder).Length == 0)
+                    if (Directory.GetFileSystemEntries(curFolder).Length == 0)
                     {
-                        MsgHelper.ShowWaring("未产生任何文件，无需上传档案！");
+                        MsgHelper.ShowWarning("未产生任何文件，无需上传档案！");
                         return;
                     }
 
-                    FrmProgress frmProgress = new FrmProgress(curFloder);
+                    FrmProgress frmProgress = new FrmProgress(curFolder);
                     if (frmProgress.ShowDialog(this) == DialogResult.OK)
                     {
                         LoadRecords();

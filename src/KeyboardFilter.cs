@@ -11,8 +11,8 @@ namespace Pridabex.LIMS
             if (m.Msg == WM_KEYDOWN)
                 if (m.WParam.ToInt32() == 0x0D)
                 {
-                    var b = Control.FromHandle(m.HWnd);
-                    if (b is Button)
+                    var control = Control.FromHandle(m.HWnd);
+                    if (control is Button)
                         return true;
                 }
             return false;

@@ -27,9 +27,9 @@ namespace Pridabex.LIMS
         public static string ComputeMd5(string key, string data)
         {
             MD5 md5 = MD5.Create();
-            var bs = Encoding.ASCII.GetBytes($"{data}:{key}");
+            var bytes = Encoding.ASCII.GetBytes($"{data}:{key}");
 
-            return md5.ComputeHash(bs).ToBase64();
+            return md5.ComputeHash(bytes).ToBase64();
         }
     }
 }

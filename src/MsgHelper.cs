@@ -57,7 +57,7 @@ namespace Pridabex.LIMS
             MessageBox.Show(msg, "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
-        public static void ShowWaring(string msg)
+        public static void ShowWarning(string msg)
         {
             MessageBox.Show(msg, "警告", MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
@@ -67,7 +67,7 @@ namespace Pridabex.LIMS
             return MessageBox.Show(msg, "错误", MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
         }
 
-        public static DialogResult ShowComfirm(string msg)
+        public static DialogResult ShowConfirm(string msg)
         {
             return MessageBox.Show(msg, "提示", MessageBoxButtons.OKCancel, MessageBoxIcon.Question);
         }

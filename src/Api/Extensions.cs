@@ -11,9 +11,9 @@ namespace Pridabex.LIMS.Api
 {
     public static class Extensions
     {
-        public static void SetAuth(this Http http, string schema, string paramters)
+        public static void SetAuth(this Http http, string schema, string parameters)
         {
-            http.Client.Authorization = schema + " " + paramters;
+            http.Client.Authorization = schema + " " + parameters;
         }
 
         public static ApiResult<T> Get<T>(this Http http, string url)
@@ -27,8 +27,7 @@ namespace Pridabex.LIMS.Api
         {
             Dictionary<string, object> data = new Dictionary<string, object>();
             if (dataAction != null) dataAction(data);
-            var qc = data.ToJson();
-            http.Post(url, qc);
+            http.Post(url, data.ToJson());
 
             return GetResult<T>(http.Client);
         }
@@ -37,8 +36,7 @@ namespace Pridabex.LIMS.Api
         {
             Dictionary<string, object> data = new Dictionary<string, object>();
             if (dataAction != null) dataAction(data);
-            var qc = data.ToJson();
-            http.Put(url, qc);
+            http.Put(url, data.ToJson());
 
             return GetResult<T>(http.Client);
         }
@@ -64,7 +62,7 @@ namespace Pridabex.LIMS.Api
             else
             {
                 // get errors
-                string mstr = null;
+                string message = null;
                 JObject jo = null;
                 try
                 {
@@ -74,15 +72,15 @@ namespace Pridabex.LIMS.Api
                 catch (JsonException) { }
                 if (jo != null && jo["ExceptionMessage"] != null)
                 {
-                    mstr = jo["ExceptionMessage"].Value<string>();
+                    message = jo["ExceptionMessage"].Value<string>();
                 }
 
-                MessageBox.Show(mstr, "警告", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(message, "警告", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
                 return new ApiResult<T>
                 {
                     Status = http.Status,
-                    Error = mstr,
+                    Error = message,
                 };
             }
         }

@@ -13,9 +13,7 @@ namespace Pridabex.LIMS.Api
 
         public static string GetUploadUrl()
         {
-            string url = $"{Webapi.Server}/api/file/uploadfile?app=app&folder=records";
-
-            return url;
+            return $"{Webapi.Server}/api/file/uploadfile?app=app&folder=records";
         }
 
         public static string GetAuth()
