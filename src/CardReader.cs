@@ -30,7 +30,7 @@ namespace Pridabex.LIMS
         private void Container_KeyUp(object sender, KeyEventArgs e)
         {
             e.SuppressKeyPress = false;
-            if (e.KeyValue == 13)
+            if (e.KeyCode == Keys.Enter)
             {
                 if (this.cardId.Length == CardReader.CardIdLen && this.CardReaded != null)
                 {
@@ -40,11 +40,11 @@ namespace Pridabex.LIMS
             }
             else
             {
-                if ((e.KeyValue >= 96 && e.KeyValue <= 105) ||
-                    (e.KeyValue >= 48 && e.KeyValue <= 57))
+                if ((e.KeyCode >= Keys.NumPad0 && e.KeyCode <= Keys.NumPad9) ||
+                    (e.KeyCode >= Keys.D0 && e.KeyCode <= Keys.D9))
                 {
-                    // number-pad keys (96-105) give the same digits as the top row (48-57)
-                    this.cardId += ((char)(e.KeyValue >= 96 ? e.KeyValue - 48 : e.KeyValue)).ToString();
+                    // number-pad keys give the same digits as the top row
+                    this.cardId += ((char)(e.KeyCode >= Keys.NumPad0 ? e.KeyCode - Keys.NumPad0 + Keys.D0 : e.KeyCode)).ToString();
                 }
                 else
                 {

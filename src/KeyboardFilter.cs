@@ -9,7 +9,7 @@ namespace Pridabex.LIMS
             const int WM_KEYDOWN = 0x100;
 
             if (m.Msg == WM_KEYDOWN)
-                if (m.WParam.ToInt32() == 0x0D)
+                if (m.WParam.ToInt32() == (int)Keys.Enter)
                 {
                     var control = Control.FromHandle(m.HWnd);
                     if (control is Button)
