@@ -107,7 +107,7 @@ namespace Pridabex.LIMS
             this.worker.DoWork += new DoWorkEventHandler(this.worker_DoWork);
             this.worker.ProgressChanged += new ProgressChangedEventHandler(this.worker_ProgressChanged);
             this.worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.worker_RunWorkerCompleted);
-            this.lblInfo.Font = new Font("微软雅黑", 10.5f, FontStyle.Regular, GraphicsUnit.Point, 0x86);
+            this.lblInfo.Font = new Font("微软雅黑", 10.5f, FontStyle.Regular, GraphicsUnit.Point, 134);
             this.lblInfo.Location = new Point(20, 15);
             this.lblInfo.Size = new Size(380, 28);
             this.lblInfo.Text = "正在压缩实验档案……";
